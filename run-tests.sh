@@ -4,4 +4,4 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build SettingsAndAlerts.slnx
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll "$@"
+xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow "$@"

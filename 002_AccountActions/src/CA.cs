@@ -53,9 +53,14 @@ namespace AccountActions
             var user       = session["SERVICE_USER_PROP"];
             var pw         = session["SERVICE_PW_PROP"];
 
-            // Once the four properties are present, this action always reports TRUE and success.
-            session["ValSvcAccount_Prop"] = "TRUE";
-            return ActionResult.Success;
+            // Rejected credentials report FALSE; accepted ones go on to the local admin and
+            // database checks, which give the result.
+            if (ActionResult.Failure == ValidateCredentials(user, pw, session))
+            {
+                session["ValSvcAccount_Prop"] = "FALSE";
+                return ActionResult.Failure;
+            }
+            return CheckServiceAccount(user, domain, session);
         }
 
         private static ActionResult ValidateCredentials(string user, string password, Session session)
