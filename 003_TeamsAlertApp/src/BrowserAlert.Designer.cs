@@ -66,7 +66,7 @@ namespace TeamsAlertApp {
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "BrowserAlert";
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "BrowserAlert";
             this.TopMost = true;
             this.Load += new System.EventHandler(this.BrowserAlert_Load);
