@@ -56,8 +56,7 @@ namespace System.DirectoryServices.AccountManagement
 
         public bool ValidateCredentials(string userName, string password)
         {
-            var account = DirectoryData.FindAccount(Container, userName);
-            return account != null && (string)account.Attribute("password") == password;
+            return DirectoryData.Authenticates(Container, userName, password);
         }
 
         public void Dispose()

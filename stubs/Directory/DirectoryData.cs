@@ -40,6 +40,13 @@ namespace System.DirectoryServices.AccountManagement
             return container.Elements("account").FirstOrDefault(a => Same((string)a.Attribute("name"), name));
         }
 
+        /// <summary>True when the user is one of the container's accounts and the password is its own.</summary>
+        internal static bool Authenticates(XElement container, string user, string password)
+        {
+            var account = FindAccount(container, user);
+            return account != null && (string)account.Attribute("password") == password;
+        }
+
         internal static bool IsDomainName(XElement domain, string name) =>
             Same((string)domain.Attribute("dns"), name) || Same((string)domain.Attribute("netbios"), name);
 

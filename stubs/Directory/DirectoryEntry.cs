@@ -78,15 +78,17 @@ namespace System.DirectoryServices
             }
         }
 
-        private string Host => _path.Substring(_path.IndexOf("://", StringComparison.Ordinal) + 3).Split('/')[0];
+        /// <summary>The path after its scheme: host, then an optional "/" and distinguished name.</summary>
+        private string HostAndName => _path.Substring(_path.IndexOf("://", StringComparison.Ordinal) + 3);
+
+        private string Host => HostAndName.Split('/')[0];
 
         private string DistinguishedName
         {
             get
             {
-                var rest = _path.Substring(_path.IndexOf("://", StringComparison.Ordinal) + 3);
-                var slash = rest.IndexOf('/');
-                return slash < 0 ? string.Empty : rest.Substring(slash + 1);
+                var slash = HostAndName.IndexOf('/');
+                return slash < 0 ? string.Empty : HostAndName.Substring(slash + 1);
             }
         }
 
@@ -100,8 +102,7 @@ namespace System.DirectoryServices
             var domain = DirectoryData.Domain(DirectoryData.Load());
             if (domain == null || !DirectoryData.IsDomainName(domain, Host))
                 throw new InvalidOperationException($"The server is not operational: {Host}");
-            var account = DirectoryData.FindAccount(domain, _user);
-            if (account == null || (string)account.Attribute("password") != _password)
+            if (!DirectoryData.Authenticates(domain, _user, _password))
                 throw new UnauthorizedAccessException("The user name or password is incorrect.");
             return domain;
         }
