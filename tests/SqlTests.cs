@@ -27,16 +27,21 @@ public class SqlServerFixture : IDisposable
         Server = "127.0.0.1," + port;
         var exe = Path.Combine(Path.GetDirectoryName(typeof(SqlServerFixture).Assembly.Location), "SqlServerStandIn.exe");
         _process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" sa Adm1n! {port}") { RedirectStandardOutput = true, UseShellExecute = false });
-        _process.OutputDataReceived += (o, e) => { lock (Received) if (e.Data != null) Received.Add(e.Data); };
+        _process.OutputDataReceived += (o, e) => { lock (Received) if (e.Data != null) { Received.Add(e.Data); Monitor.PulseAll(Received); } };
         _process.BeginOutputReadLine();
-        for (var i = 0; i < 100 && !Lines().Any(); i++)
-            Thread.Sleep(100);
+        WaitForLines(line => line.StartsWith("Listening"));
     }
 
-    public string[] Lines()
+    /// <summary>What the stand-in has printed, once a line matches (or after about 10 s): it prints on another thread.</summary>
+    public string[] WaitForLines(Func<string, bool> matches)
     {
+        var waited = Stopwatch.StartNew();
         lock (Received)
+        {
+            while (!Received.Any(matches) && waited.ElapsedMilliseconds < 10000)
+                Monitor.Wait(Received, 500);
             return Received.ToArray();
+        }
     }
 
     public void Dispose() => _process.Kill();
@@ -76,7 +81,7 @@ public class SqlTests : IClassFixture<SqlServerFixture>, IDisposable
         var props = Properties("Adm1n!");
         Assert.Equal(ActionResult.Success, CustomAction.TestSQL(new Session(props)));
         Assert.Equal("1", props["SqlConnectionOK"]);
-        Assert.Contains("SELECT 1", _sql.Lines());
+        Assert.Contains("SELECT 1", _sql.WaitForLines(line => line == "SELECT 1"));
     }
 
     [Fact]
@@ -96,7 +101,7 @@ public class SqlTests : IClassFixture<SqlServerFixture>, IDisposable
             "AUTH_SCHEME_PROP", "Negotiate", "RBGAuthent_PROP", "WindowsAuth");
         Assert.Equal(ActionResult.Success, CustomAction.ValidateServiceAccount(new Session(props)));
         Assert.Equal("TRUE", props["ValSvcAccount_Prop"]);
-        var lines = _sql.Lines();
+        var lines = _sql.WaitForLines(l => l.Contains("'db_datawriter', 'svc_alerts'"));
         Assert.Contains(lines, l => l.Contains("USE [Alerts] CREATE USER [svc_alerts] FOR LOGIN [CORP\\svc_alerts]"));
         Assert.Contains(lines, l => l.Contains("EXEC sp_addrolemember 'db_datareader', 'svc_alerts'"));
         Assert.Contains(lines, l => l.Contains("EXEC sp_addrolemember 'db_datawriter', 'svc_alerts'"));
@@ -108,6 +113,7 @@ public class SqlTests : IClassFixture<SqlServerFixture>, IDisposable
         var props = Properties("Adm1n!", "SERVICE_DOMAIN_PROP", "CORP", "SERVICE_USER_PROP", "o'neil]x", "SERVICE_PW_PROP", "P1");
         props["SQL_INITAL_CAT_PROP"] = "Al]erts";
         Assert.True(Database.SetDBAccess(new Session(props)));
-        Assert.Contains(_sql.Lines(), l => l.Contains("WHERE name = 'o''neil]x') BEGIN USE [Al]]erts] CREATE USER [o'neil]]x] FOR LOGIN [CORP\\o'neil]]x]"));
+        var created = "WHERE name = 'o''neil]x') BEGIN USE [Al]]erts] CREATE USER [o'neil]]x] FOR LOGIN [CORP\\o'neil]]x]";
+        Assert.Contains(_sql.WaitForLines(l => l.Contains(created)), l => l.Contains(created));
     }
 }

@@ -14,9 +14,7 @@ namespace System.DirectoryServices.AccountManagement
 
     public enum IdentityType
     {
-        SamAccountName,
-        Name,
-        UserPrincipalName
+        SamAccountName
     }
 
     public class PrincipalServerDownException : Exception

@@ -8,11 +8,9 @@ using System.Linq;
 
 namespace System.DirectoryServices
 {
-    [Flags]
     public enum AuthenticationTypes
     {
-        None = 0,
-        Secure = 1
+        Secure
     }
 
     public class DirectoryEntry : IDisposable

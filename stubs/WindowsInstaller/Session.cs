@@ -8,11 +8,7 @@ namespace Microsoft.Deployment.WindowsInstaller
     public enum ActionResult
     {
         Success,
-        UserExit,
-        Failure,
-        Suspend,
-        SkipRemainingActions,
-        NotExecuted
+        Failure
     }
 
     [AttributeUsage(AttributeTargets.Method)]
