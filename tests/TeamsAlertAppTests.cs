@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using TeamsAlertApp;
@@ -90,6 +92,26 @@ public class TeamsAlertAppTests : IDisposable
         form.Hide();
         ((ToolStripItem)typeof(Form1).GetField("tsmOpen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).PerformClick();
         Assert.True(form.Visible);
+    }
+
+    [Fact]
+    public void Reconnect_RebuildsTheConnectionOnce_WhenThatStartFails()
+    {
+        var form = new Form1();
+        form.Show();
+        typeof(Form1).GetField("_chimeUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, "http://127.0.0.1:1");
+        form.Reconnecting = true;
+        var answered = Dialogs.Click("OK");
+
+        // The hub raises Closed off the GUI thread, which pumps the Invoke calls meanwhile; the
+        // failed start raises Closed once more.
+        var closed = Task.Run(() => typeof(Form1).GetMethod("Reconnect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null));
+        var watch = Stopwatch.StartNew();
+        while (!closed.IsCompleted && watch.Elapsed < TimeSpan.FromSeconds(20))
+            Application.DoEvents();
+
+        Assert.True(closed.IsCompleted);
+        Assert.True(answered.Result);
     }
 
     [Theory]

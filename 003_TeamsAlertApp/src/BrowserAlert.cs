@@ -65,8 +65,9 @@ namespace TeamsAlertApp {
                         break;
                 }
 
-                // Any navigation to the view URL's host closes the window. Navigations to other
-                // hosts are cancelled, so the page never leaves the alert view.
+                // Any navigation to the view URL's host closes the window once it has navigated,
+                // so that a form's submit reaches the server before the browser is disposed.
+                // Navigations to other hosts are cancelled, so the page never leaves the alert view.
                 webBrowser.Navigating += (o, args) => {
                     try {
                         Uri uri = AlertData.ViewUrl;
@@ -74,7 +75,7 @@ namespace TeamsAlertApp {
                         // matter, so http and https on the same host both count as the view's own
                         // site.
                         if (string.Equals(args.Url.Host, uri.Host, StringComparison.InvariantCultureIgnoreCase)) {
-                            Close();
+                            webBrowser.Navigated += (s, a) => Close();
                         }
                         else {
                             // Only http and https links are passed to the default browser. Other
@@ -234,12 +235,18 @@ namespace TeamsAlertApp {
                 // without submitting anything.
                 if (webBrowser.Document != null) {
                     // Each form submit is a navigation, so it passes through the Navigating
-                    // handler set up in Load.
+                    // handler set up in Load, which closes the window once it has navigated.
                     foreach (HtmlElement el in webBrowser.Document.Forms) {
                         el.InvokeMember("submit");
                     }
                 }
-                Dispose();
+                // With a form submitted, the window is only hidden until that navigation is done.
+                if (webBrowser.Document?.Forms.Count > 0) {
+                    Hide();
+                }
+                else {
+                    Dispose();
+                }
             }
             catch (Exception ex) {
                 Log.Error($"Exception in {ex.TargetSite.Name}{Environment.NewLine}{ex.Message}{Environment.NewLine}{ex.StackTrace}", ex);

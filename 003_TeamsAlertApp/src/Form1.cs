@@ -23,8 +23,8 @@ namespace TeamsAlertApp
 		private HubConnection HubConnection { get; set; }
 		private IHubProxy AlertProxy { get; set; }
 		/// <summary>
-		/// This is set and cleared by the hub's Reconnecting and Reconnected events and read by
-		/// Reconnect.
+		/// This is set by the hub's Reconnecting event, cleared by its Reconnected event, and read
+		/// and cleared by Reconnect.
 		/// </summary>
 		public bool Reconnecting { get; set; }
 
@@ -222,6 +222,7 @@ namespace TeamsAlertApp
 		{
 			if (Reconnecting)
 			{
+				Reconnecting = false;
 				ConnectSignalR(_chimeUrl);
 			}
 		}

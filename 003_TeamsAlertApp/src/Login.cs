@@ -39,9 +39,6 @@ namespace TeamsAlertApp
 		/// </summary>
 		public static string GetCookies(string uri)
 		{
-			// Clears all in-memory cookies (InternetGetCookie accesses in-memory cookies too)
-			InternetSetOption(IntPtr.Zero, INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
-
 			string cookieData;
 			int datasize = 1024;
 			var cookieDataBuilder = new StringBuilder(datasize);
@@ -77,6 +74,10 @@ namespace TeamsAlertApp
 				cookieData = cookieDataBuilder.ToString();
 			}
 
+			// Clears all in-memory cookies, only once they are read: InternetGetCookieEx returns
+			// in-memory cookies too, and the sign-in's session cookies are among them
+			InternetSetOption(IntPtr.Zero, INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
+
 			return cookieData;
 		}
 
@@ -86,8 +87,9 @@ namespace TeamsAlertApp
 			{
 				Log.Debug($"Navigated to {e.Url}");
 				// Pages passed through during sign-in are ignored. Cookies are read only when
-				// navigation comes back to the server URL itself.
-				if (string.Equals(e.Url.ToString(), _chimeUrl, StringComparison.OrdinalIgnoreCase))
+				// navigation comes back to the server URL itself. Both sides are written as a Uri,
+				// which adds the "/" that a bare host name lacks.
+				if (string.Equals(e.Url.ToString(), new Uri(_chimeUrl).ToString(), StringComparison.OrdinalIgnoreCase))
 				{
 					Log.Debug($"Getting auth cookies for {_chimeUrl}");
 					var cookies = GetCookies(_chimeUrl);
