@@ -116,4 +116,13 @@ public class SqlTests : IClassFixture<SqlServerFixture>, IDisposable
         var created = "WHERE name = 'o''neil]x') BEGIN USE [Al]]erts] CREATE USER [o'neil]]x] FOR LOGIN [CORP\\o'neil]]x]";
         Assert.Contains(_sql.WaitForLines(l => l.Contains(created)), l => l.Contains(created));
     }
+
+    [Fact]
+    public void SetDBAccess_AccountNotInTheDomain_OffersToGoOnWithoutDatabaseAccess()
+    {
+        var props = Properties("Adm1n!", "SERVICE_DOMAIN_PROP", "CORP", "SERVICE_USER_PROP", "localsvc", "SERVICE_PW_PROP", "LocalPass1!");
+        var cancelled = Dialogs.Click("Cancel");
+        Assert.False(Database.SetDBAccess(new Session(props)));
+        Assert.True(cancelled.Result);
+    }
 }

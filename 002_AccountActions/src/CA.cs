@@ -287,8 +287,9 @@ namespace AccountActions
                 // Looks the service account up by SAM account name in the service domain, using
                 // the process's own credentials for that context.
                 var userprincipal = UserPrincipal.FindByIdentity(contextDomain, IdentityType.SamAccountName, svcUser);
-                // Reads the domain partitions with the service account's own name and password.
-                svcUserName = Domain.GetDomainUsernameFromUPN(userprincipal.UserPrincipalName, svcUser, session["SERVICE_PW_PROP"]);
+                // Reads the domain partitions with the service account's own name and password. An
+                // account not found there, or with no user principal name, has no login name.
+                svcUserName = Domain.GetDomainUsernameFromUPN(userprincipal?.UserPrincipalName ?? string.Empty, svcUser, session["SERVICE_PW_PROP"]);
                 session.Log("Domain\\UserName: {0}", svcUserName);
             }
             session.Log("Domain\\UserName: {0}", svcUserName);
@@ -305,7 +306,7 @@ namespace AccountActions
 
             session.Log("Adding the service account to the database.");
             // Create the login for the databse
-            if (RunSQL(addService, sqlConn, session))
+            if (svcUserName.Length > 0 && RunSQL(addService, sqlConn, session))
             {
                 session.Log("Service account added to the database.");
                 session.Log("Adding the db_datareader fixed-database role for the service account.");
@@ -334,8 +335,8 @@ namespace AccountActions
                     return false;
                 }
             }
-            // Only a failed create-user step offers OK/Cancel. Choosing OK returns true, so the
-            // install carries on without database access.
+            // Only a failed create-user step, or a service account with no login name, offers
+            // OK/Cancel. Choosing OK returns true, so the install carries on without database access.
             var result = MessageBox.Show("Unable to add the service account to the database.", "Unable to add the service account to the database.", MessageBoxButtons.OKCancel);
             session.Log("Unable to the service account to the database.");
             return (DialogResult.OK == result);
@@ -472,21 +473,24 @@ namespace AccountActions
         private static string GetNetBIOSName(string domainName, string user, string pw)
         {
             string rootPath = "LDAP://" + domainName + "/rootDSE";
-            DirectoryEntry entry = GetDirectoryObject(rootPath, user, pw);
+            using DirectoryEntry entry = GetDirectoryObject(rootPath, user, pw);
             // Indexing [0] throws if rootDSE has no defaultNamingContext value.
             string defaultNamingContext = (string)entry.Properties["defaultNamingContext"][0];
             if (!string.IsNullOrEmpty(defaultNamingContext))
             {
                 string partitionsPath = "LDAP://" + domainName + "/CN=Partitions, CN=Configuration,"
                     + defaultNamingContext;
-                DirectoryEntry partitions = GetDirectoryObject(partitionsPath, user, pw);
+                using DirectoryEntry partitions = GetDirectoryObject(partitionsPath, user, pw);
                 foreach (DirectoryEntry partition in partitions.Children)
                 {
-                    // The partition whose nCName equals the domain's naming context is the one
-                    // that holds its NetBIOS name.
-                    if ((string)partition.Properties["nCName"][0] == defaultNamingContext)
+                    using (partition)
                     {
-                        return (string)partition.Properties["NetBIOSName"][0];
+                        // The partition whose nCName equals the domain's naming context is the one
+                        // that holds its NetBIOS name.
+                        if ((string)partition.Properties["nCName"][0] == defaultNamingContext)
+                        {
+                            return (string)partition.Properties["NetBIOSName"][0];
+                        }
                     }
                 }
             }
