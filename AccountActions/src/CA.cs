@@ -48,7 +48,6 @@ namespace AccountActions
             {
                 return ActionResult.Failure;
             }
-            var auth       = session["AUTH_SCHEME_PROP"];
             var domain     = session["SERVICE_DOMAIN_PROP"];
             var user       = session["SERVICE_USER_PROP"];
             var pw         = session["SERVICE_PW_PROP"];
@@ -503,9 +502,9 @@ namespace AccountActions
             {
                 // Splits "name@dom" into "name" and "dom". The result is the NetBIOS name of dom
                 // plus "\name". If no NetBIOS name is found, the result is "\name".
-                var princpalName = userPrincipal.Split(new char[] { '@' });
-                userPrincipal = princpalName[0];
-                return GetNetBIOSName(princpalName[1], user, pw) + "\\" + userPrincipal;
+                var principalParts = userPrincipal.Split(new char[] { '@' });
+                userPrincipal = principalParts[0];
+                return GetNetBIOSName(principalParts[1], user, pw) + "\\" + userPrincipal;
             }
             // A value without '@' is returned unchanged.
             return userPrincipal; // UPN not found

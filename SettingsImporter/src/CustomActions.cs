@@ -56,8 +56,7 @@ namespace SettingsImporter
             if (File.Exists(settingsFile))
             {
                 var appSettings = ReadAppSettings(XDocument.Load(settingsFile));
-                SessionUnion s = new SessionUnion(session);
-                PopulateInstallerWithAppSettings(appSettings, s);
+                PopulateInstallerWithAppSettings(appSettings, new SessionUnion(session));
 
                 // Runs after the installer properties are filled, because it overwrites the
                 // encoded password values in the file with their decoded form.

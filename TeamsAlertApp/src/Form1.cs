@@ -53,9 +53,9 @@ namespace TeamsAlertApp
 
 		private void LogSystemInfo()
 		{
-			var bsb = new StringBuilder("\r\nSystem information:\r\n");
-			bsb.AppendLine($"OS: {Environment.OSVersion}");
-			bsb.AppendLine($"CLR Version: {Environment.Version}");
+			var systemInfo = new StringBuilder("\r\nSystem information:\r\n");
+			systemInfo.AppendLine($"OS: {Environment.OSVersion}");
+			systemInfo.AppendLine($"CLR Version: {Environment.Version}");
 			string iectrlver;
 			// A browser control is created only to read the version of its engine, and it is
 			// disposed at once.
@@ -63,8 +63,8 @@ namespace TeamsAlertApp
 			{
 				iectrlver = webBrowser.Version.ToString();
 			}
-			bsb.AppendLine($"Internet Explorer Version for Embedded WebBrowser: {iectrlver}");
-			Log.Debug(bsb.ToString());
+			systemInfo.AppendLine($"Internet Explorer Version for Embedded WebBrowser: {iectrlver}");
+			Log.Debug(systemInfo.ToString());
 		}
 
 		private void Form1_Load(object sender, EventArgs e)
